@@ -1729,7 +1729,7 @@ namespace View
                 }
                 if (!reachosOriginalSize)
                 {
-                    if (wndSize.Height > originalSize.Height)
+                    if (wndSize.Height == originalSize.Height)
                     {
                         wndSize = originalSize;
                         overOriginalSize = true;
@@ -2339,6 +2339,12 @@ namespace View
             tagItem.Enabled = true;
             menu.Items.Add(tagItem);
             tagItem.Click += new EventHandler(menuTagText_Click);
+
+            ToolStripMenuItem tagCopyItem = new ToolStripMenuItem();
+            tagCopyItem.Name = "menuTagCopy";
+            tagCopyItem.Text = "Copy tags";
+            menu.Items.Add(tagCopyItem);
+            tagCopyItem.Click += new EventHandler(menuTagCopy_Click);
 
             ToolStripSeparator versionSep = new ToolStripSeparator();
             versionSep.Name = "menuVersionSep";

@@ -511,7 +511,7 @@ namespace Util.Window {
 				leftDest = r2r;
 				break;
 			case 3:
-				snap = StickBounds.FormOutRight;
+				snap = StickBounds.FormOutLeft;
 				// Places the form just left of the target: its right edge meets the target's left
 				// edge.
 				leftDest = r2l - rect1.Width;
