@@ -12,7 +12,7 @@ export DISPLAY=:$n MONO_IOMAP=all
 for i in $(seq 50); do xdpyinfo >/dev/null 2>&1 && break; sleep 0.1; done
 status=0
 mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
-    tests/bin/Debug/net48/ImgView.Tests.dll -noshadow -parallel none -xml tests/bin/results.xml || status=$?
+    tests/bin/Debug/net48/ImgView.Tests.dll -noshadow -parallel none -xml tests/bin/results.xml "$@" || status=$?
 python3 - <<'PY'
 import xml.etree.ElementTree as E
 a = E.parse('tests/bin/results.xml').getroot().find('assembly')
