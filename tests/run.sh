@@ -11,7 +11,9 @@ trap 'kill $xvfb' EXIT
 export DISPLAY=:$n MONO_IOMAP=all
 for i in $(seq 50); do xdpyinfo >/dev/null 2>&1 && break; sleep 0.1; done
 status=0
-mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+# The runner runs beside ImgView.exe, so Application.StartupPath (NoImage.png) is the exe's folder, as in the program.
+cp -u "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/"* tests/bin/Debug/net48/
+mono tests/bin/Debug/net48/xunit.console.exe \
     tests/bin/Debug/net48/ImgView.Tests.dll -noshadow -parallel none -xml tests/bin/results.xml "$@" || status=$?
 python3 - <<'PY'
 import xml.etree.ElementTree as E
