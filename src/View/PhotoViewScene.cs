@@ -1761,13 +1761,14 @@ namespace View
                     {
                         // On the first step that crosses the screen, the size is shrunk with the
                         // aspect kept. One side then equals the screen and the other side stays
-                        // within it.
+                        // within it. Only a shrunk step is reused by the next row; a step that
+                        // lands exactly on the screen is kept as it is.
                         fitOnScreenSize = AdjustSizeInScreen(ref wndSize, aspect, screenRect.Width, screenRect.Height);
                         wSizeOver = wndSize.Width >= screenRect.Width;
                         hSizeOver = wndSize.Height >= screenRect.Height;
                         wOverScreenSize = wSizeOver;
                         hOverScreenSize = hSizeOver;
-                        lastScaleIndex--;
+                        if (fitOnScreenSize) { lastScaleIndex--; }
                     }
                 }
                 windowSizeTable.Add(i, new WindowSizeInfo(wndSize, wSizeOver, hSizeOver, fitOnScreenSize));

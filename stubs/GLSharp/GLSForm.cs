@@ -269,7 +269,8 @@ namespace GLSharp
             if (Ready) { toScene(scene); }
         }
 
-        protected override void OnMouseDown(MouseEventArgs e) => Pass(() => base.OnMouseDown(e), s => s.OnMouseDown(e));
+        // A click gives the form the keyboard back from an owned window (Mono doesn't on its own).
+        protected override void OnMouseDown(MouseEventArgs e) => Pass(() => { Focus(); base.OnMouseDown(e); }, s => s.OnMouseDown(e));
         protected override void OnMouseUp(MouseEventArgs e) => Pass(() => base.OnMouseUp(e), s => s.OnMouseUp(e));
         protected override void OnMouseMove(MouseEventArgs e) => Pass(() => base.OnMouseMove(e), s => s.OnMouseMove(e));
         protected override void OnMouseWheel(MouseEventArgs e) => Pass(() => base.OnMouseWheel(e), s => s.OnMouseWheel(e));
