@@ -1,10 +1,10 @@
-// Stands in for the GLSharp library (on OpenTK): a look-at camera with orthographic or perspective projection.
+// Stands in for the GLSharp library (on OpenTK): a look-at camera with an orthographic projection.
 using OpenTK;
 using OpenTK.Graphics.OpenGL;
 
 namespace GLSharp
 {
-    public enum ProjectionMode { Perspective, Orthographic }
+    public enum ProjectionMode { Orthographic }
 
     public class Camera
     {
@@ -14,12 +14,10 @@ namespace GLSharp
         // Height of the orthographic view volume; its width is orthoHeight * aspect.
         public float orthoHeight = 1;
         public float aspect = 1;
-        // Vertical field of view in degrees (perspective).
-        public float fovy = 45;
         public float near = 0.01f;
         public float far = 1000;
 
-        public ProjectionMode ProjectionMode { get; set; } = ProjectionMode.Perspective;
+        public ProjectionMode ProjectionMode { get; set; } = ProjectionMode.Orthographic;
 
         public float[] GetPosition()
         {
@@ -36,16 +34,8 @@ namespace GLSharp
         // Multiplies the current matrix by the projection.
         public void ApplyProjection()
         {
-            Matrix4 m;
-            if (ProjectionMode == ProjectionMode.Orthographic)
-            {
-                float h = orthoHeight * 0.5f, w = h * aspect;
-                m = Matrix4.CreateOrthographicOffCenter(-w, w, -h, h, near, far);
-            }
-            else
-            {
-                m = Matrix4.CreatePerspectiveFieldOfView(MathHelper.DegreesToRadians(fovy), aspect, near, far);
-            }
+            float h = orthoHeight * 0.5f, w = h * aspect;
+            Matrix4 m = Matrix4.CreateOrthographicOffCenter(-w, w, -h, h, near, far);
             GL.MultMatrix(ref m);
         }
 
