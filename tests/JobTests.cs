@@ -357,22 +357,28 @@ namespace View.Tests
         {
             With(new[] { Img1 }, (f, s) =>
             {
-                f.Location = new Point(200, 200);
-                Message down = Message.Create(f.Handle, 0xA1, (IntPtr)2, (IntPtr)((210 << 16) | 210));
-                Ui.Call(f, "WndProc", down);
-                Cursor.Position = new Point(18, 310);
-                IntPtr p = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WmRect)));
-                try
+                // The second press is on a monitor left of and above the primary one: negative
+                // coordinates, packed in LParam's words as DragMoveWindow packs them.
+                foreach (Point at in new[] { new Point(200, 200), new Point(-300, -200) })
                 {
-                    Marshal.StructureToPtr(new WmRect(new Rectangle(8, 300, f.Width, f.Height)), p, false);
-                    Message moving = Message.Create(f.Handle, 0x216, IntPtr.Zero, p);
-                    Ui.Call(f, "WndProc", moving);
-                    WmRect r = (WmRect)Marshal.PtrToStructure(p, typeof(WmRect));
-                    Assert.Equal(Screen.GetWorkingArea(f).Left, r.Left);
-                    Assert.Equal(300, r.Top);
-                    Assert.Equal(f.Width, r.Right - r.Left);
+                    f.Location = at;
+                    int x = at.X + 10, y = at.Y + 10;
+                    Message down = Message.Create(f.Handle, 0xA1, (IntPtr)2, (IntPtr)(((y & 0xFFFF) << 16) | (x & 0xFFFF)));
+                    Ui.Call(f, "WndProc", down);
+                    Cursor.Position = new Point(18, 310);
+                    IntPtr p = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WmRect)));
+                    try
+                    {
+                        Marshal.StructureToPtr(new WmRect(new Rectangle(8, 300, f.Width, f.Height)), p, false);
+                        Message moving = Message.Create(f.Handle, 0x216, IntPtr.Zero, p);
+                        Ui.Call(f, "WndProc", moving);
+                        WmRect r = (WmRect)Marshal.PtrToStructure(p, typeof(WmRect));
+                        Assert.Equal(Screen.GetWorkingArea(f).Left, r.Left);
+                        Assert.Equal(300, r.Top);
+                        Assert.Equal(f.Width, r.Right - r.Left);
+                    }
+                    finally { Marshal.FreeHGlobal(p); }
                 }
-                finally { Marshal.FreeHGlobal(p); }
             });
         }
     }

@@ -134,8 +134,9 @@ namespace Util.Window {
                     }
                     var window = refWindow.Target as TWindow;
                     // Created is false before Show and after the handle is destroyed, so a
-                    // constructed but never shown window counts as not running and is replaced.
-                    return window.Created && !window.IsDisposed;
+                    // constructed but never shown window counts as not running and is replaced. A
+                    // window collected after the IsAlive check reads as null and is not running.
+                    return window != null && window.Created && !window.IsDisposed;
                 }
             }
         }

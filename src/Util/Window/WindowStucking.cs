@@ -12,10 +12,14 @@ namespace Util.Window {
         ScreenBounds screenBounds = ScreenBounds.WorkingArea;
         StickBounds stickingBounds;
         /// <summary>
-        /// Offset of the cursor from the form's top-left at the moment the title bar was grabbed,
-        /// kept between the two messages.
+        /// Offset of the cursor from the form's top-left at the moment the title bar was grabbed
+        /// (or at a keyboard move's first step), kept between the two messages.
         /// </summary>
         Point wndGrabbedPos = Point.Empty;
+        /// <summary>
+        /// Whether wndGrabbedPos belongs to the move under way; cleared when a move ends.
+        /// </summary>
+        bool grabbed;
 
         public int Distance { get { return distance; } set { distance = value; } }
         public int InnerMargin { get { return innerMargin; } set { innerMargin = value; } }
@@ -37,14 +41,23 @@ namespace Util.Window {
                 // previous offset in place.
                 if ((int)m.WParam == 2) {
                     int lparm = (int)m.LParam;
-                    // Low and high words of LParam hold the screen X and Y of the press.
-                    wndGrabbedPos.X = (lparm & 0xffff) - form.Left;
-                    wndGrabbedPos.Y = (int)((lparm & 0xffff0000) >> 16) - form.Top;
+                    // Low and high words of LParam hold the signed screen X and Y of the press
+                    // (negative on a monitor left of or above the primary one).
+                    wndGrabbedPos.X = (short)(lparm & 0xffff) - form.Left;
+                    wndGrabbedPos.Y = (short)((lparm & 0xffff0000) >> 16) - form.Top;
+                    grabbed = true;
                 }
             } else if (m.Msg == 0x216) {
                 // A maximized or minimized form is left to the system's own placement.
                 if (form.WindowState != FormWindowState.Normal) {
                     return;
+                }
+                if (!grabbed) {
+                    // A move not begun by a caption press (a keyboard move): the offset is taken
+                    // from the system's first rectangle in LParam.
+                    WmRect first = (WmRect)System.Runtime.InteropServices.Marshal.PtrToStructure(m.LParam, typeof(WmRect));
+                    wndGrabbedPos = new Point(Cursor.Position.X - first.Left, Cursor.Position.Y - first.Top);
+                    grabbed = true;
                 }
                 var grab = wndGrabbedPos;
                 var pos = Cursor.Position;
@@ -68,6 +81,9 @@ namespace Util.Window {
                 // Writing the adjusted rectangle back into LParam is what makes the system move
                 // the form there.
                 System.Runtime.InteropServices.Marshal.StructureToPtr(rect, m.LParam, true);
+            } else if (m.Msg == 0x232) {
+                // WM_EXITSIZEMOVE: the grab offset belonged to the move that has ended.
+                grabbed = false;
             }
         }
     }

@@ -268,7 +268,7 @@ namespace Util.Window {
 
 			// Posing as a left press on the caption hands the drag to the system's own window
 			// move.
-			Win32.SendMessage(form.Handle, (uint)Win32.WinMsg.WM_NCLBUTTONDOWN, (IntPtr)Win32.SendMessageParamHitTest.HTCAPTION, (IntPtr)lParam);
+			Win32.SendMessage(form.Handle, (uint)Win32.WinMsg.WM_NCLBUTTONDOWN, (IntPtr)Win32.SendMessageParamHitTest.HTCAPTION, (IntPtr)(int)lParam);
 		}
 
 		/// <summary>
