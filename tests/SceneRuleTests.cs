@@ -41,7 +41,7 @@ namespace View.Tests
             Assert.Equal(27, hi);
             Assert.Equal(new Size(1300, 1000), t[hi]);
             // 0.3 gives 120x90: the height is lifted to 100, the width follows the aspect, and shrinking stops.
-            Assert.Equal(-16, lo);
+            Assert.Equal(-17, lo);
             Assert.Equal(new Size(133, 100), t[lo]);
             Assert.Equal(t.Count, hi - lo + 1);
             // 3.2 lands exactly on the screen's width: kept, and the next step is 3.3, not 3.2 again.
@@ -50,7 +50,7 @@ namespace View.Tests
             Assert.Equal(new Size(1280, 990), t[25]);
             // A tall one: the width is lifted instead.
             t = Table(new Size(300, 400), new Size(300, 400), 1300, 1000, out lo, out hi);
-            Assert.Equal(-16, lo);
+            Assert.Equal(-17, lo);
             Assert.Equal(new Size(100, 133), t[lo]);
 
             Table(new Size(1300, 1000), new Size(2600, 2000), 1300, 1000, out lo, out hi);

@@ -58,7 +58,9 @@ namespace View
 
             // Repaints at once while a resize is under way; skipped before load because the GL
             // scene may not be ready to draw.
-            this.OnPaint(new PaintEventArgs(this.CreateGraphics(), this.ClientRectangle));
+            using (Graphics g = this.CreateGraphics()) {
+                this.OnPaint(new PaintEventArgs(g, this.ClientRectangle));
+            }
         }
         protected override void WndProc(ref Message m) {
             // Lets the controller adjust move and size messages so the window sticks to edges,

@@ -1155,10 +1155,11 @@ namespace View
 
                 this.texture = tex;
 
-                this.filePath = path;
+                // A full path, so a bare file name has its folder listed and is found in that list.
+                this.filePath = Path.GetFullPath(path);
 
                 // 현재 폴더의 경로를 가져온다. 바뀌거나 처음이면 파일의 목록을 갱신한다.
-                string fileDir = Path.GetDirectoryName(path);
+                string fileDir = Path.GetDirectoryName(this.filePath);
                 // The folder listing is rebuilt only when the folder changes. Files added or
                 // removed in the same folder are not picked up until another folder is opened.
                 if (String.Compare(currentDir, fileDir) != 0)
@@ -1908,10 +1909,10 @@ namespace View
             else if (index < 0)
             {
                 int i = -index;
-                // Below the table, the index is clamped to -smallScales.Length but the scale uses
-                // the last element. The returned index and the scale therefore differ by one slot.
+                // Index -1 is smallScales[0]; below the table, the index is clamped to
+                // -smallScales.Length, whose scale is the last element.
                 if (i >= smallScales.Length) { index = -smallScales.Length; scale = smallScales[smallScales.Length - 1]; }
-                else { scale = smallScales[i]; }
+                else { scale = smallScales[i - 1]; }
             }
             return scale;
         }

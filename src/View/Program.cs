@@ -58,7 +58,9 @@ namespace View
                 // first one for the title.
                 Application.Run(new Form1());
             }
-            catch (Exception) {
+            catch (Exception ex) {
+                MessageBox.Show(ex.Message);
+                Environment.ExitCode = 1;
             }
             finally {
                 // The library is released only after the message loop ends, so it stays loaded
