@@ -40,7 +40,7 @@ namespace Util.Window {
         /// size.
         /// </summary>
         Size? size;
-        bool restoreWinodwPosition = true;
+        bool restoreWindowPosition = true;
         WindowPositionRestoreMode closedPosSaveMode = WindowPositionRestoreMode.Relational;
         /// <summary>
         /// Written back on every close, so a value set through WindowStartPosition only applies
@@ -75,7 +75,7 @@ namespace Util.Window {
         /// ウィンドウの位置を、前回閉じたときの位置を基に復元するかどうかを
         /// 示す値を取得または設定します。（非同期に変更しないでください。）
         /// </summary>
-        public bool RestoreWindowPosition { get { return restoreWinodwPosition; } set { restoreWinodwPosition = value; } }
+        public bool RestoreWindowPosition { get { return restoreWindowPosition; } set { restoreWindowPosition = value; } }
         /// <summary>
         /// ウィンドウの位置の保存・復元方法を取得または設定します。（非同期に変更しないでください。）
         /// </summary>
@@ -182,7 +182,7 @@ namespace Util.Window {
                     // reports its position on close.
                     window.FormClosing += new FormClosingEventHandler(OnFormClosing);
                     refWindow = new WeakReference(window);
-                    if (restoreWinodwPosition) {
+                    if (restoreWindowPosition) {
                         if (size.HasValue) {
                             window.Size = size.Value;
                         }

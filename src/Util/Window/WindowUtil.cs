@@ -307,7 +307,7 @@ namespace Util.Window {
 
 				// 上下
 				int targetY;
-				snapY = CheckBoundsTopBotom(ref formBounds, ref tb, distance, innerMargin, out targetY, out minDistY);
+				snapY = CheckBoundsTopBottom(ref formBounds, ref tb, distance, innerMargin, out targetY, out minDistY);
 				if (snapY != StickBounds.None) {
 					destY = targetY;
 					updatePos = true;
@@ -332,7 +332,7 @@ namespace Util.Window {
 				// 上下
 				int screenY;
 				int screenDistY;
-				snapOTB = CheckOuterBoundsTopBotom(ref formBounds, ref sb, distance, out screenY, out screenDistY);
+				snapOTB = CheckOuterBoundsTopBottom(ref formBounds, ref sb, distance, out screenY, out screenDistY);
 				// A screen edge overrides the target only when strictly nearer; on a tie the
 				// target edge is kept.
 				if (snapOTB != StickBounds.None && screenDistY < minDistY) {
@@ -363,7 +363,7 @@ namespace Util.Window {
 			return snap;
 		}
 
-		private static StickBounds CheckBoundsTopBotom(ref Rectangle rect1, ref Rectangle rect2, int distance, int innerMargin, out int topDest, out int minDistance) {
+		private static StickBounds CheckBoundsTopBottom(ref Rectangle rect1, ref Rectangle rect2, int distance, int innerMargin, out int topDest, out int minDistance) {
 
 			// 上下
 
@@ -400,8 +400,8 @@ namespace Util.Window {
 			}
 
 			// 左右の交差上下原点は合わせる
-			bool fcc = ((rect2.Right + distance) >= rect1.Left && !(rect1.Right < rect2.Left - distance));
-			if (!fcc) {
+			bool overlapping = ((rect2.Right + distance) >= rect1.Left && !(rect1.Right < rect2.Left - distance));
+			if (!overlapping) {
 				topDest = rect1.Top;
 				minDistance = int.MaxValue;
 				return StickBounds.None;
@@ -480,8 +480,8 @@ namespace Util.Window {
 			}
 
 			// 上下の交差上下原点は合わせる
-			bool fcc = (rect2.Bottom + distance) > rect1.Top && rect1.Bottom > rect2.Top - distance;
-			if (!fcc) {
+			bool overlapping = (rect2.Bottom + distance) > rect1.Top && rect1.Bottom > rect2.Top - distance;
+			if (!overlapping) {
 				leftDest = rect1.Left;
 				minDistance = int.MaxValue;
 				return StickBounds.None;
@@ -523,7 +523,7 @@ namespace Util.Window {
 			return snap;
 		}
 
-		private static StickBounds CheckOuterBoundsTopBotom(ref Rectangle rect1, ref Rectangle rect2, int distance, out int topDest, out int minDistance) {
+		private static StickBounds CheckOuterBoundsTopBottom(ref Rectangle rect1, ref Rectangle rect2, int distance, out int topDest, out int minDistance) {
 
 			// 上下
 

@@ -36,10 +36,10 @@ namespace Util.Window {
             if (form == target) {
                 throw new ArgumentException("引数 target に 引数 form と同一のインスタンスを指定することはできません。");
             }
-            if (m.Msg == 0xA1) {
+            if (m.Msg == (int)Win32.WinMsg.WM_NCLBUTTONDOWN) {
                 // Only a press on the caption records the grab offset; other hit areas leave the
                 // previous offset in place.
-                if ((int)m.WParam == 2) {
+                if ((int)m.WParam == (int)Win32.SendMessageParamHitTest.HTCAPTION) {
                     int lparm = (int)m.LParam;
                     // Low and high words of LParam hold the signed screen X and Y of the press
                     // (negative on a monitor left of or above the primary one).
@@ -59,20 +59,19 @@ namespace Util.Window {
                     wndGrabbedPos = new Point(Cursor.Position.X - first.Left, Cursor.Position.Y - first.Top);
                     grabbed = true;
                 }
-                var grab = wndGrabbedPos;
                 var pos = Cursor.Position;
                 // The next location comes from the cursor minus the grab offset, not from the
                 // rectangle in LParam.
-                Point current = new Point(pos.X - grab.X, pos.Y - grab.Y);
+                Point current = new Point(pos.X - wndGrabbedPos.X, pos.Y - wndGrabbedPos.Y);
                 Rectangle next = new Rectangle(current, form.Size);
                 Rectangle? formBounds = target != null ? new Rectangle?(target.Bounds) : null;
                 Rectangle? screenBounds = null;
                 switch (this.screenBounds) {
                     case ScreenBounds.DisplayBounds:
-                    screenBounds = new Rectangle?(Screen.GetBounds(form));
+                    screenBounds = Screen.GetBounds(form);
                     break;
                     case ScreenBounds.WorkingArea:
-                    screenBounds = new Rectangle?(Screen.GetWorkingArea(form));
+                    screenBounds = Screen.GetWorkingArea(form);
                     break;
                 }
                 // next is adjusted in place; the returned flags say which edges it snapped to.
@@ -98,7 +97,7 @@ namespace Util.Window {
         FormInLeft = 4,
         FormInRight = 8,
         FormOutTop = 0x10,
-        FormOutBottom = 32,
+        FormOutBottom = 0x20,
         FormOutLeft = 0x40,
         FormOutRight = 0x80,
         ScreenTop = 0x100,
