@@ -13,8 +13,8 @@ namespace View {
 		public List<string> Tags { get; private set; }
 
 		public MetaDataText() {
-			// Without a model given, every bit is set, so the value matches no ordinary model.
-			this.Model = (FREE_IMAGE_MDMODEL)unchecked((int)0xFFFFFFFF);
+			// Without a model given, the entry holds no model's data.
+			this.Model = FREE_IMAGE_MDMODEL.FIMD_NODATA;
 			this.Tags = new List<string>();
 		}
 

@@ -296,7 +296,7 @@ namespace View
             }
             else if (Form.MouseButtons == MouseButtons.None)
             {
-                ScaleWindwoOneStep(e.Delta);
+                ScaleWindowOneStep(e.Delta);
             }
             // 再描画
             UpdateFrame();
@@ -312,7 +312,7 @@ namespace View
             if (e.Button == resetSizeAndScaleByWClick)
             {
                 InitCamera();
-                ResetWindwSize();
+                ResetWindowSize();
                 RenderingControl.Invalidate();
             }
         }
@@ -498,7 +498,7 @@ namespace View
                 }
                 else
                 {
-                    ResetWindwSize();
+                    ResetWindowSize();
                 }
             }
             RenderingControl.Invalidate();
@@ -587,7 +587,7 @@ namespace View
         private Dictionary<int, WindowSizeInfo> wndSizeTable = new Dictionary<int, WindowSizeInfo>();
         private WindowSizeInfo wndSizeInfo = null;
 
-        public float camScale = (float)1;
+        public float camScale = 1f;
         private float aspect = -1;
         private string filePath = "";
         private string currentDir = "";
@@ -605,25 +605,25 @@ namespace View
         }
 
         private static readonly float[] upScales = {
-				(float)1.0f, (float)1.1f, (float)1.2f, (float)1.25f, (float)1.3f, (float)1.4f, (float)1.5f,
-				(float)1.6f, (float)1.7f, (float)1.75f, (float)1.8f, (float)1.9f, (float)2.0f, (float)2.1f,
-				(float)2.2f, (float)2.3f, (float)2.4f, (float)2.5f, (float)2.6f, (float)2.7f, (float)2.8f,
-				(float)2.9f, (float)3.0f, (float)3.1f, (float)3.2f, (float)3.3f, (float)3.4f, (float)3.5f,
-				(float)3.6f, (float)3.7f, (float)3.8f, (float)3.9f, (float)4.0f, (float)4.25f, (float)4.5f,
-				(float)4.75f, (float)5.0f, (float)5.25f, (float)5.5f, (float)5.75f, (float)6.0f, (float)6.5f,
-				(float)7.0f, (float)7.5f, (float)8.0f, (float)8.5f, (float)9.0f, (float)9.5f, (float)10.0f,
-				(float)11.0f, (float)12.0f, (float)13.0f, (float)14.0f, (float)15.0f, (float)16.0f, (float)17.0f,
-				(float)18.0f, (float)19.0f, (float)20.0f, (float)22.5f, (float)25.0f, (float)27.5f, (float)30.0f,
-				(float)32.5f, (float)35.0f, (float)37.5f, (float)40.0f, (float)42.5f, (float)45.0f, (float)47.5f,
-				(float)50.0f, (float)60.0f, (float)70.0f, (float)80.0f, (float)90.0f, (float)100.0f,
+				1.0f, 1.1f, 1.2f, 1.25f, 1.3f, 1.4f, 1.5f,
+				1.6f, 1.7f, 1.75f, 1.8f, 1.9f, 2.0f, 2.1f,
+				2.2f, 2.3f, 2.4f, 2.5f, 2.6f, 2.7f, 2.8f,
+				2.9f, 3.0f, 3.1f, 3.2f, 3.3f, 3.4f, 3.5f,
+				3.6f, 3.7f, 3.8f, 3.9f, 4.0f, 4.25f, 4.5f,
+				4.75f, 5.0f, 5.25f, 5.5f, 5.75f, 6.0f, 6.5f,
+				7.0f, 7.5f, 8.0f, 8.5f, 9.0f, 9.5f, 10.0f,
+				11.0f, 12.0f, 13.0f, 14.0f, 15.0f, 16.0f, 17.0f,
+				18.0f, 19.0f, 20.0f, 22.5f, 25.0f, 27.5f, 30.0f,
+				32.5f, 35.0f, 37.5f, 40.0f, 42.5f, 45.0f, 47.5f,
+				50.0f, 60.0f, 70.0f, 80.0f, 90.0f, 100.0f,
 		};
         private static readonly float[] smallScales = {
-				(float)0.98f, (float)0.975f, (float)0.95f, (float)0.925f, (float)0.9f, (float)0.85f, (float)0.8f,
-				(float)0.75f, (float)0.7f, (float)0.65f, (float)0.6f, (float)0.55f, (float)0.5f, (float)0.45f,
-				(float)0.4f, (float)0.35f, (float)0.3f, (float)0.25f, (float)0.2f, (float)0.15f, (float)0.1f,
-				(float)0.075f, (float)0.05f, (float)0.025f, (float)0.01f, (float)0.0075f, (float)0.005f,
-				(float)0.0025f, (float)0.001f, (float)0.00075f, (float)0.0005f, (float)0.00025f, (float)0.0001f,
-				(float)0.000075f, (float)0.00005f, (float)0.000025f, (float)0.00001f
+				0.98f, 0.975f, 0.95f, 0.925f, 0.9f, 0.85f, 0.8f,
+				0.75f, 0.7f, 0.65f, 0.6f, 0.55f, 0.5f, 0.45f,
+				0.4f, 0.35f, 0.3f, 0.25f, 0.2f, 0.15f, 0.1f,
+				0.075f, 0.05f, 0.025f, 0.01f, 0.0075f, 0.005f,
+				0.0025f, 0.001f, 0.00075f, 0.0005f, 0.00025f, 0.0001f,
+				0.000075f, 0.00005f, 0.000025f, 0.00001f
 		};
         private static int ScaleIndexMax { get { return upScales.Length - 1; } }
         private static int SmallScaleIndexMin { get { return -smallScales.Length; } }
@@ -825,7 +825,7 @@ namespace View
         protected override void RenderScene()
         {
             if (SuspendRendering) { return; }
-            // Nothing is drawn until the window table exists, which happens in ResetWindwSize
+            // Nothing is drawn until the window table exists, which happens in ResetWindowSize
             // after the first load.
             if (this.wndSizeInfo == null) { return; }
             AdjustCamAspect();
@@ -843,7 +843,7 @@ namespace View
             else { GL.Disable(EnableCap.Texture2D); }
             if (displayList != null && !displayList.IsDisposed) { displayList.CallList(); }
 
-            ErrorCode ec = GL.GetError();
+            GL.GetError();
         }
 
         private void AdjustCamAspect()
@@ -882,7 +882,7 @@ namespace View
             if (!wOverScreen && !hOverScreen)
             {
                 InitCamera();
-                ResetWindwSize();
+                ResetWindowSize();
                 UpdateFrame();
             }
         }
@@ -930,8 +930,8 @@ namespace View
                     this.aspect = -1;
                 }
 
-                int imgWidth = (int)bmp.Width;
-                int imgHeight = (int)bmp.Height;
+                int imgWidth = bmp.Width;
+                int imgHeight = bmp.Height;
 
                 // A zero width or height would make the aspect divide by zero.
                 if (imgHeight == 0 || imgWidth == 0)
@@ -1141,14 +1141,14 @@ namespace View
 				};
                 // 頂点座標リスト
 
-                float qq = 0.5f;
+                float half = 0.5f;
                 // The quad is a unit square centred on the origin. The projection, with cam.aspect
                 // and orthoHeight set in AdjustCamAspect, stretches it to the image's aspect.
                 float[][] verts = new float[][] {
-					new float[] { -qq, -qq, 0 },
-					new float[] { qq, -qq, 0 },
-					new float[] { qq, qq, 0 },
-					new float[] { -qq, qq, 0 },
+					new float[] { -half, -half, 0 },
+					new float[] { half, -half, 0 },
+					new float[] { half, half, 0 },
+					new float[] { -half, half, 0 },
 				};
 
                 CompileDisplayList(verts, texCoords);
@@ -1158,7 +1158,7 @@ namespace View
                 // A full path, so a bare file name has its folder listed and is found in that list.
                 this.filePath = Path.GetFullPath(path);
 
-                // 현재 폴더의 경로를 가져온다. 바뀌거나 처음이면 파일의 목록을 갱신한다.
+                // 現在のフォルダのパスを取得する。変わったか初めてならファイルの一覧を更新する。
                 string fileDir = Path.GetDirectoryName(this.filePath);
                 // The folder listing is rebuilt only when the folder changes. Files added or
                 // removed in the same folder are not picked up until another folder is opened.
@@ -1196,7 +1196,7 @@ namespace View
             {
                 try
                 {
-                    ResetWindwSize(resetWindowSize);
+                    ResetWindowSize(resetWindowSize);
                 }
                 catch (Exception)
                 { }
@@ -1565,7 +1565,7 @@ namespace View
         /// ウィンドウを指定したステップアップ/ダウンする。
         /// </summary>
         /// <param name="scale">スクロール数。マイナスならステップアップ、プラスならステップダウンになる。</param>
-        private void ScaleWindwoOneStep(int scale)
+        private void ScaleWindowOneStep(int scale)
         {
             int index = wndSizeParams.scaleIndex;
             if (scale == 0) return;
@@ -1622,7 +1622,7 @@ namespace View
         /// 画像サイズを元にウィンドウサイズを初期化し、ウィンドウサイズのテーブルを作成する。
         /// </summary>
         /// <param name="setWindowSize">ウィンドウのサイズを変更するかどうか。</param>
-        private void ResetWindwSize(bool setWindowSize = true)
+        private void ResetWindowSize(bool setWindowSize = true)
         {
             Form form = this.RenderingControl.TopLevelControl as Form;
             Rectangle screenRect = Screen.GetWorkingArea(form);
@@ -1685,7 +1685,7 @@ namespace View
             wOverScreenSize = defaultWindowSize.Width >= screenRect.Width;
             hOverScreenSize = defaultWindowSize.Height >= screenRect.Height;
             // Entry 0 counts as fitted to the screen when one side equals the screen exactly. That
-            // happens when AdjustSizeInScreen shrank the default size earlier in ResetWindwSize.
+            // happens when AdjustSizeInScreen shrank the default size earlier in ResetWindowSize.
             windowSizeTable.Add(0, new WindowSizeInfo(defaultWindowSize, wOverScreenSize, hOverScreenSize, defaultWindowSize.Width == screenRect.Width || defaultWindowSize.Height == screenRect.Height));
             // If the default size already covers the screen in both directions, there is nothing
             // to enlarge, and the upward loop runs zero times.
@@ -1697,8 +1697,8 @@ namespace View
                     scalesIndexMax = 0;
                 }
             }
-            bool overOriginalSize = defaultWindowSize.Width >= originalSize.Width;
-            bool reachosOriginalSize = defaultWindowSize.Height >= originalSize.Height;
+            bool reachedOriginalWidth = defaultWindowSize.Width >= originalSize.Width;
+            bool reachedOriginalHeight = defaultWindowSize.Height >= originalSize.Height;
 
             for (int i = 1; i <= scalesIndexMax; i++)
             {
@@ -1712,35 +1712,35 @@ namespace View
                 fitOnScreenSize = false;
                 // The first step that reaches or passes the image's real width is snapped to the
                 // image's own size, so one wheel step always lands on 1:1 pixels.
-                if (!overOriginalSize)
+                if (!reachedOriginalWidth)
                 {
                     if (wndSize.Width == originalSize.Width)
                     {
                         wndSize = originalSize;
-                        overOriginalSize = true;
-                        reachosOriginalSize = true;
+                        reachedOriginalWidth = true;
+                        reachedOriginalHeight = true;
                     }
                     else if (wndSize.Width > originalSize.Width)
                     {
                         wndSize = originalSize;
-                        overOriginalSize = true;
-                        reachosOriginalSize = true;
+                        reachedOriginalWidth = true;
+                        reachedOriginalHeight = true;
                         lastScaleIndex--;
                     }
                 }
-                if (!reachosOriginalSize)
+                if (!reachedOriginalHeight)
                 {
                     if (wndSize.Height == originalSize.Height)
                     {
                         wndSize = originalSize;
-                        overOriginalSize = true;
-                        reachosOriginalSize = true;
+                        reachedOriginalWidth = true;
+                        reachedOriginalHeight = true;
                     }
                     else if (wndSize.Height > originalSize.Height)
                     {
                         wndSize = originalSize;
-                        overOriginalSize = true;
-                        reachosOriginalSize = true;
+                        reachedOriginalWidth = true;
+                        reachedOriginalHeight = true;
                         lastScaleIndex--;
                     }
                 }
@@ -2000,7 +2000,7 @@ namespace View
         /// </summary>
         /// <param name="text"></param>
         /// <returns></returns>
-        private static IComparable[] SpliAsComparables(string text)
+        private static IComparable[] SplitAsComparables(string text)
         {
             if (string.IsNullOrEmpty(text)) { return new IComparable[0]; }
             List<IComparable> list = new List<IComparable>();
@@ -2354,7 +2354,7 @@ namespace View
 
             ToolStripMenuItem versionItem = new ToolStripMenuItem();
             versionItem.Name = "menuCommentText";
-            versionItem.Text = "ver. " + Application.ProductVersion.ToString();
+            versionItem.Text = "ver. " + Application.ProductVersion;
             versionItem.Enabled = false;
             menu.Items.Add(versionItem);
 
