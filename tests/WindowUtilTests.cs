@@ -66,7 +66,7 @@ namespace View.Tests
             try
             {
                 Marshal.StructureToPtr(new WmRect(new Rectangle(0, 0, 400, height)), p, false);
-                Message m = Message.Create(System.IntPtr.Zero, 0x214, (System.IntPtr)(int)edge, p);
+                Message m = Message.Create(System.IntPtr.Zero, (int)Win32.WinMsg.WM_SIZING, (System.IntPtr)(int)edge, p);
                 WindowUtil.AspectRatioSizeWndProc(f, ref m, aspect, client);
                 WmRect w = (WmRect)Marshal.PtrToStructure(p, typeof(WmRect));
                 return Rectangle.FromLTRB(w.Left, w.Top, w.Right, w.Bottom);

@@ -9,8 +9,8 @@ using Xunit;
 
 namespace View.Tests
 {
-    /// <summary>One test a job of /work/shared/JOBS.md, driving a real Form1 as the window system would.</summary>
-    public class JobTests
+    /// <summary>One test for each thing a user does with the viewer, driving a real Form1 as the window system would.</summary>
+    public class ViewerTests
     {
         static readonly string Img1 = TestImages.Path1("img1.jpg");
 
@@ -78,7 +78,7 @@ namespace View.Tests
         static float[] CamPos(PhotoViewScene s) { return Ui.Get<GLSharp.Camera>(s, "cam").position; }
 
         [Fact]
-        public void Job01_StartOpensTheImageFittedToTheWorkingAreaTitledAndDrawn()
+        public void StartOpensTheImageFittedToTheWorkingAreaTitledAndDrawn()
         {
             With(new[] { "-f", TestImages.Path1("img10.jpg") }, (f, s) =>
             {
@@ -93,7 +93,7 @@ namespace View.Tests
         }
 
         [Fact]
-        public void Job02_NoOrMissingFileShowsNoImage()
+        public void NoOrMissingFileShowsNoImage()
         {
             Color blank;
             using (Bitmap b = new Bitmap(Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "NoImage.png")))
@@ -113,7 +113,7 @@ namespace View.Tests
         }
 
         [Fact]
-        public void Job03_UndecodableFileGivesAMessageBoxAndTheProgramGoesOn()
+        public void UndecodableFileGivesAMessageBoxAndTheProgramGoesOn()
         {
             Ui.Run(() =>
             {
@@ -133,7 +133,7 @@ namespace View.Tests
         }
 
         [Fact]
-        public void Job04_NextAndPreviousGoInNaturalOrderSkipNonImagesWrapAndKeepScales()
+        public void NextAndPreviousGoInNaturalOrderSkipNonImagesWrapAndKeepScales()
         {
             With(new[] { Img1 }, (f, s) =>
             {
@@ -165,7 +165,7 @@ namespace View.Tests
         }
 
         [Fact]
-        public void Job05_WheelResizesTheWindowThroughTheTableCentredAndOnScreen()
+        public void WheelResizesTheWindowThroughTheTableCentredAndOnScreen()
         {
             With(new[] { Img1 }, (f, s) =>
             {
@@ -186,7 +186,7 @@ namespace View.Tests
         }
 
         [Fact]
-        public void Job06_RightHeldWheelZoomsClampsTheViewAndCancelsTheMenu()
+        public void RightHeldWheelZoomsClampsTheViewAndCancelsTheMenu()
         {
             With(new[] { Img1 }, (f, s) =>
             {
@@ -207,7 +207,7 @@ namespace View.Tests
         }
 
         [Fact]
-        public void Job07_MiddleDragPansTheImageClampedToItsEdges()
+        public void MiddleDragPansTheImageClampedToItsEdges()
         {
             With(new[] { Img1 }, (f, s) =>
             {
@@ -227,7 +227,7 @@ namespace View.Tests
         }
 
         [Fact]
-        public void Job08_DoubleClickResetsWindowSizeAndZoom()
+        public void DoubleClickResetsWindowSizeAndZoom()
         {
             With(new[] { Img1 }, (f, s) =>
             {
@@ -241,7 +241,7 @@ namespace View.Tests
         }
 
         [Fact]
-        public void Job09_LeftDragMovesTheWindowAndSnapsToTheWorkingArea()
+        public void LeftDragMovesTheWindowAndSnapsToTheWorkingArea()
         {
             With(new[] { Img1 }, (f, s) =>
             {
@@ -259,7 +259,7 @@ namespace View.Tests
         }
 
         [Fact]
-        public void Job10_DroppedFileOpensKeepingTheWindowScaleAndAMissingOneGivesAMessage()
+        public void DroppedFileOpensKeepingTheWindowScaleAndAMissingOneGivesAMessage()
         {
             With(new[] { Img1 }, (f, s) =>
             {
@@ -275,7 +275,7 @@ namespace View.Tests
         }
 
         [Fact]
-        public void Job11_RightClickOpensTheContextMenu()
+        public void RightClickOpensTheContextMenu()
         {
             With(new[] { Img1 }, (f, s) =>
             {
@@ -299,7 +299,7 @@ namespace View.Tests
         }
 
         [Fact]
-        public void Job12_TagsItemShowsTheTagsWindowByModel()
+        public void TagsItemShowsTheTagsWindowByModel()
         {
             With(new[] { Img1 }, (f, s) =>
             {
@@ -318,7 +318,7 @@ namespace View.Tests
         }
 
         [Fact]
-        public void Job13_CopyTagsPutsTheTagTextOnTheClipboard()
+        public void CopyTagsPutsTheTagTextOnTheClipboard()
         {
             With(new[] { Img1 }, (f, s) =>
             {
@@ -334,7 +334,7 @@ namespace View.Tests
         }
 
         [Fact]
-        public void Job14_F1FullScreenF2BorderEscCloses()
+        public void F1FullScreenF2BorderEscCloses()
         {
             With(new[] { Img1 }, (f, s) =>
             {
@@ -353,7 +353,7 @@ namespace View.Tests
         }
 
         [Fact]
-        public void Job15_WndProcSticksAMovedWindowToTheScreenEdge()
+        public void WndProcSticksAMovedWindowToTheScreenEdge()
         {
             With(new[] { Img1 }, (f, s) =>
             {
@@ -363,7 +363,7 @@ namespace View.Tests
                 {
                     f.Location = at;
                     int x = at.X + 10, y = at.Y + 10;
-                    Message down = Message.Create(f.Handle, 0xA1, (IntPtr)2, (IntPtr)(((y & 0xFFFF) << 16) | (x & 0xFFFF)));
+                    Message down = Message.Create(f.Handle, (int)Win32.WinMsg.WM_NCLBUTTONDOWN, (IntPtr)Win32.SendMessageParamHitTest.HTCAPTION, (IntPtr)(((y & 0xFFFF) << 16) | (x & 0xFFFF)));
                     Ui.Call(f, "WndProc", down);
                     Cursor.Position = new Point(18, 310);
                     IntPtr p = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WmRect)));
