@@ -59,9 +59,7 @@ namespace FreeImageAPI
 
         public int ColorDepth => (int)FreeImage_GetBPP(Dib);
 
-        // Bytes per row; rows are bottom-up and 4-byte aligned, 32 bpp pixels are B, G, R, A.
-        public int Pitch => (int)FreeImage_GetPitch(Dib);
-
+        // Pixel rows, bottom-up and 4-byte aligned; 32 bpp pixels are B, G, R, A.
         public IntPtr Bits => FreeImage_GetBits(Dib);
 
         public bool HasPalette => FreeImage_GetColorsUsed(Dib) > 0;
@@ -145,7 +143,6 @@ namespace FreeImageAPI
         [DllImport(Lib)] internal static extern uint FreeImage_GetWidth(IntPtr dib);
         [DllImport(Lib)] internal static extern uint FreeImage_GetHeight(IntPtr dib);
         [DllImport(Lib)] internal static extern uint FreeImage_GetBPP(IntPtr dib);
-        [DllImport(Lib)] internal static extern uint FreeImage_GetPitch(IntPtr dib);
         [DllImport(Lib)] internal static extern IntPtr FreeImage_GetBits(IntPtr dib);
         [DllImport(Lib)] internal static extern uint FreeImage_GetColorsUsed(IntPtr dib);
         [DllImport(Lib)] internal static extern uint FreeImage_GetGreenMask(IntPtr dib);
